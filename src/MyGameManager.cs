@@ -81,6 +81,9 @@ public class MyGameManager : MonoBehaviour
     {
       if (UIManager.UIState == global::UIManager.State.InGameOverlay)
       {
+        StopAllCoroutines();
+        projectileHitsPlayerEndZoneCoroutine = null;
+
         ResetGameWorld();
         UIManager.Instance.ShowTitleScreen();
       }
