@@ -159,7 +159,17 @@ namespace UnityEngine
       while (!done && stack.Count > 0)
       {
         IEnumerator top = stack.Peek();
-        if (!Engine.Try(() => top.MoveNext(), owner, "coroutine"))
+        bool more;
+        try
+        {
+          more = top.MoveNext();
+        }
+        catch (Exception e)
+        {
+          Engine.Report(e, owner, "coroutine");
+          break;
+        }
+        if (!more)
         {
           stack.Pop();
         }
@@ -340,25 +350,18 @@ namespace UnityEngine
       {
         messages[key] = method = key.Item1.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
       }
-      if (method != null)
+      try
       {
-        Try(() => { method.Invoke(behaviour, method.GetParameters().Length == 0 ? null : args); return true; }, behaviour, message);
+        method?.Invoke(behaviour, method.GetParameters().Length == 0 ? null : args);
+      }
+      catch (TargetInvocationException e)
+      {
+        Report(e.InnerException, behaviour, message);
       }
     }
 
     // As the engine does, an exception in a script is logged and the frame goes on.
-    internal static bool Try(Func<bool> call, MonoBehaviour behaviour, string where)
-    {
-      try
-      {
-        return call();
-      }
-      catch (Exception e)
-      {
-        Console.WriteLine($"Exception in {behaviour.GetType().Name} {where}: {(e as TargetInvocationException)?.InnerException ?? e}");
-        return false;
-      }
-    }
+    internal static void Report(Exception e, MonoBehaviour behaviour, string where) => Console.WriteLine($"Exception in {behaviour.GetType().Name} {where}: {e}");
 
     // Awake (once) then OnEnable for the behaviours of an object that became active, and its
     // active children.
