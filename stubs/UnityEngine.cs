@@ -332,7 +332,7 @@ namespace UnityEngine
 
     internal static List<T> Live<T>() => Active().SelectMany(o => o.components.OfType<T>()).ToList();
 
-    static IEnumerable<MonoBehaviour> Behaviours() => Live<MonoBehaviour>().Where(b => b.enabled);
+    static IEnumerable<MonoBehaviour> Behaviours() => Live<MonoBehaviour>().Where(b => b.enabled && b.gameObject.activeInHierarchy);
 
     // A message goes to each behaviour of the object that has a method of that name.
     public static void Send(GameObject target, string message, params object[] args)
