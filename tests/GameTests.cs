@@ -330,7 +330,7 @@ public class GameTests
   public void BallSpeedStopsAtMaxSpeed()
   {
     int server = StartMatch(), target = (server + 1) % 3;
-    Ball.GetType().GetField("maxSpeed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Ball, 15.5f);
+    SceneBuilder.Set(Ball, "maxSpeed", 15.5f);
     Aim(server, C(target).transform.position);
     RunUntil(() => Ball.characterTouchedHistory.Count == 2, 5f);
     Engine.Frame();
