@@ -25,7 +25,7 @@ public class DialogScript : MonoBehaviour
   void OnEnable()
   {
     // Hides the panel each time the dialog is enabled, so every intro starts off screen.
-    theParent.position = parentHiddenPos;
+    theParent.localPosition = parentHiddenPos;
   }
 
   /// <summary>

@@ -40,8 +40,7 @@ public class ProjectileEndZone : MonoBehaviour
       return;
     }
 
-    // Uses the collider size but ignores its center offset.
-    foreach (var collider in Physics.OverlapBox(transform.position, boxCollider.size * 0.5f, transform.rotation))
+    foreach (var collider in Physics.OverlapBox(transform.TransformPoint(boxCollider.center), boxCollider.size * 0.5f, transform.rotation))
     {
       if (collider.gameObject.layer == LayerMask.NameToLayer("Projectile"))
       {

@@ -120,6 +120,7 @@ namespace UnityEngine
     }
 
     public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, localScale);
+    public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint(point);
 
     public void Rotate(Vector3 eulers) => rotation = rotation * Quaternion.Euler(eulers.x, eulers.y, eulers.z);
 
