@@ -20,7 +20,7 @@ public class MyGameManager : MonoBehaviour
   /// <summary>
   /// Captured once in Awake so slow motion can be undone exactly.
   /// </summary>
-  public static float TrueFixedDelatTime { get; protected set; }
+  public static float TrueFixedDeltaTime { get; protected set; }
 
   public List<ProjectileEndZone> projectileEndZones = new List<ProjectileEndZone>();
 
@@ -44,7 +44,7 @@ public class MyGameManager : MonoBehaviour
     Instance = this;
 
     // Must run before any slow motion changes fixedDeltaTime.
-    TrueFixedDelatTime = Time.fixedDeltaTime;
+    TrueFixedDeltaTime = Time.fixedDeltaTime;
 
     Cursor.visible = false;
     Application.targetFrameRate = 60;
@@ -195,7 +195,7 @@ public class MyGameManager : MonoBehaviour
   {
     Time.timeScale = 1f;
     // Restores physics step together with time scale so slow motion ends cleanly.
-    Time.fixedDeltaTime = TrueFixedDelatTime;
+    Time.fixedDeltaTime = TrueFixedDeltaTime;
 
     playersScores = new int[3];
 
@@ -274,7 +274,7 @@ public class MyGameManager : MonoBehaviour
     Time.timeScale = timeScaleSlow;
     // Scales the physics step with time so physics stays smooth in slow motion, e.g. 0.25 x 0.02 =
     // 0.005 s.
-    Time.fixedDeltaTime = timeScaleSlow * TrueFixedDelatTime;
+    Time.fixedDeltaTime = timeScaleSlow * TrueFixedDeltaTime;
 
     if (playersScores[playerThatScored] >= scoreToWin)
     {
@@ -290,7 +290,7 @@ public class MyGameManager : MonoBehaviour
       yield return UIManager.Instance.ShowThatPlayerScored(playerThatScored, playerThatScored == playerThatTookTheGoal);
 
       Time.timeScale = 1f;
-      Time.fixedDeltaTime = TrueFixedDelatTime;
+      Time.fixedDeltaTime = TrueFixedDeltaTime;
 
       yield return new WaitForSeconds(delayBeforeNewRound);
       StartNewRound(nextStartingPlayer);
