@@ -79,7 +79,7 @@ public class MyGameManager : MonoBehaviour
     // a fresh world.
     if (!AllControllersConnected() || !AllPlayersReady())
     {
-      if (UIManager.UIState == global::UIManager.State.InGameOverlay)
+      if (UIManager.UIState == UIManager.State.InGameOverlay)
       {
         StopAllCoroutines();
         projectileHitsPlayerEndZoneCoroutine = null;
@@ -240,7 +240,7 @@ public class MyGameManager : MonoBehaviour
     {
       Destroy(common.gameObject);
     }
-    var commonPropsInstance = Instantiate(commonPropsPrefab, commonPropsParent);
+    Instantiate(commonPropsPrefab, commonPropsParent);
   }
 
   public void OnProjectileHitsPlayerEndZone(int playerThatScored, int playerThatTookTheGoal)
