@@ -162,13 +162,13 @@ public class ProjectileBall : MonoBehaviour
 
       // Uses the character's movement direction as the push direction, not the contact normal; a
       // still character gives zero.
-      Vector3 collisionNormal = hitCharacter.GetComponent<Rigidbody>().velocity.normalized;
+      Vector3 pushDirection = hitCharacter.GetComponent<Rigidbody>().velocity.normalized;
 
       // Steers the ball only when it already moves along the character's motion, blending both
       // directions at current speed.
-      if (Vector3.Dot(myRigidbody.velocity.normalized, collisionNormal) > 0f)
+      if (Vector3.Dot(myRigidbody.velocity.normalized, pushDirection) > 0f)
       {
-        myRigidbody.velocity = (myRigidbody.velocity.normalized + collisionNormal).normalized * speed;
+        myRigidbody.velocity = (myRigidbody.velocity.normalized + pushDirection).normalized * speed;
       }
     }
   }
