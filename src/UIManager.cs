@@ -75,7 +75,7 @@ public class UIManager : MonoBehaviour
       case 2:
         return "Green";
       default:
-        // IDs beyond three fall back to the number.
+        // Any other ID falls back to the number.
         return playerID.ToString();
     }
   }
